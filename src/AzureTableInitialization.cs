@@ -28,19 +28,16 @@ namespace FENNELIN.RegionDataValues {
 		
 		/// <summary>
 		/// Always sets the table name to the fixed value; an empty connection string leaves the
-		/// stored setting empty, and the thrown exception is caught here, so nothing reaches the
-		/// caller.
+		/// stored setting empty and throws.
 		/// </summary>
 		public static void SetAzureTableContextDefaults(string azureDataConnectionString) {
-			try {
-				AzureTableDataConnectionString = azureDataConnectionString;
-				DataTableName = HardCodeTableName;
+			AzureTableDataConnectionString = azureDataConnectionString;
+			DataTableName = HardCodeTableName;
 
-				if (string.IsNullOrEmpty(AzureTableDataConnectionString)) {
-					throw new NullReferenceException("The azure DataConnectionString is missing or " +
-							"there is no table name given. Additionally the DataConnectionString must match your service configuration.");
-				}
-			} catch (NullReferenceException) {}
+			if (string.IsNullOrEmpty(AzureTableDataConnectionString)) {
+				throw new NullReferenceException("The azure DataConnectionString is missing or " +
+						"there is no table name given. Additionally the DataConnectionString must match your service configuration.");
+			}
 		}
 
 		public static Microsoft.WindowsAzure.CloudStorageAccount GetAccount() {

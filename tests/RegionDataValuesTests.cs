@@ -83,8 +83,8 @@ namespace FENNELIN.RegionDataValues.Tests {
 		}
 
 		[Fact]
-		public void EmptyConnectionStringIsSwallowedAndLeavesNoAccount() {
-			AzureTableInitialization.SetAzureTableContextDefaults("");
+		public void EmptyConnectionStringThrowsAndLeavesNoAccount() {
+			Assert.Throws<NullReferenceException>(() => AzureTableInitialization.SetAzureTableContextDefaults(""));
 			Assert.Null(AzureTableInitialization.GetAccount());
 			Assert.Throws<NullReferenceException>(() => new RegionDataValuesSource());
 		}
