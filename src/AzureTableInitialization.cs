@@ -48,8 +48,8 @@ namespace FENNELIN.RegionDataValues {
 			// string.
 			if (_isCloudApplication) return Microsoft.WindowsAzure.CloudStorageAccount.FromConfigurationSetting(AzureTableDataConnectionString);
 			// Otherwise AccountName and AccountKey must be set first; the account uses HTTPS.
-			var storageAccount = new Microsoft.WindowsAzure.StorageCredentialsAccountAndKey(AccountName, AccountKey);
-			return new Microsoft.WindowsAzure.CloudStorageAccount(storageAccount, true);
+			var credentials = new Microsoft.WindowsAzure.StorageCredentialsAccountAndKey(AccountName, AccountKey);
+			return new Microsoft.WindowsAzure.CloudStorageAccount(credentials, true);
 		}
 	}
 }

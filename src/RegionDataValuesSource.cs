@@ -10,11 +10,11 @@ namespace FENNELIN.RegionDataValues {
 	/// tell an empty result from an error or missing prefix.
 	/// </summary>
 	public class RegionDataValuesSource {
-		private readonly RegionDataValuesServiceContext _projectDataServiceContext;
+		private readonly RegionDataValuesServiceContext _serviceContext;
 
 		public RegionDataValuesSource() {
 			var storageAccount = AzureTableInitialization.GetAccount();
-			_projectDataServiceContext = new RegionDataValuesServiceContext(storageAccount.TableEndpoint.ToString(), storageAccount.Credentials);
+			_serviceContext = new RegionDataValuesServiceContext(storageAccount.TableEndpoint.ToString(), storageAccount.Credentials);
 		}
 		
 		/// <summary>
@@ -25,11 +25,11 @@ namespace FENNELIN.RegionDataValues {
 		public IEnumerable<RegionDataValuesModel> Read(string prefix) {
 			if (string.IsNullOrEmpty(prefix)) return null;
 
-			_projectDataServiceContext.MergeOption = MergeOption.NoTracking;
+			_serviceContext.MergeOption = MergeOption.NoTracking;
 			try {
 				// The whole prefix search becomes a table query on PartitionKey; a prefix "abc"
 				// matches "abc__7" and "abcd" alike.
-				var query = _projectDataServiceContext.DataTable.Where(c => c.PartitionKey.StartsWith(prefix));
+				var query = _serviceContext.DataTable.Where(c => c.PartitionKey.StartsWith(prefix));
 				try {
 					var dataOtherEntities = query.AsTableServiceQuery();
 					// AsTableServiceQuery lets Execute follow continuation tokens, so the list
@@ -52,9 +52,9 @@ namespace FENNELIN.RegionDataValues {
 			// gives "p__7".
 			var partitionKey = prefix + "__" + regionID;
 
-			_projectDataServiceContext.MergeOption = MergeOption.NoTracking;
+			_serviceContext.MergeOption = MergeOption.NoTracking;
 			try {
-				var query = _projectDataServiceContext.DataTable.Where(c => c.PartitionKey==partitionKey);
+				var query = _serviceContext.DataTable.Where(c => c.PartitionKey==partitionKey);
 				try {
 					var dataOtherEntities = query.AsTableServiceQuery();
 					var outEntities = dataOtherEntities.Execute();
@@ -70,11 +70,11 @@ namespace FENNELIN.RegionDataValues {
 			// Here the prefix alone is the partition key and region and dictionary form the row
 			// key; region 7, dictionary 3 gives "7__3".
 			var rowKey = regionID + "__" + dictionaryID;
-			_projectDataServiceContext.MergeOption = MergeOption.NoTracking;
+			_serviceContext.MergeOption = MergeOption.NoTracking;
 			try
 			{
 				// This query runs without AsTableServiceQuery and returns the first match or null.
-				return _projectDataServiceContext.DataTable.Where(c => c.PartitionKey == partitionKey && c.RowKey ==rowKey).FirstOrDefault();
+				return _serviceContext.DataTable.Where(c => c.PartitionKey == partitionKey && c.RowKey ==rowKey).FirstOrDefault();
 			}
 			catch (Exception)
 			{
