@@ -31,11 +31,9 @@ namespace FENNELIN.RegionDataValues {
 				// matches "abc__7" and "abcd" alike.
 				var query = _serviceContext.DataTable.Where(c => c.PartitionKey.StartsWith(prefix));
 				try {
-					var dataOtherEntities = query.AsTableServiceQuery();
 					// AsTableServiceQuery lets Execute follow continuation tokens, so the list
 					// holds every page, not only the first.
-					var outEntities = dataOtherEntities.Execute();
-					return outEntities.ToList();
+					return query.AsTableServiceQuery().Execute().ToList();
 				} catch (Exception) { return null; }
 			} catch (Exception) { return null; }
 		}
@@ -56,9 +54,7 @@ namespace FENNELIN.RegionDataValues {
 			try {
 				var query = _serviceContext.DataTable.Where(c => c.PartitionKey==partitionKey);
 				try {
-					var dataOtherEntities = query.AsTableServiceQuery();
-					var outEntities = dataOtherEntities.Execute();
-					return outEntities.ToList();
+					return query.AsTableServiceQuery().Execute().ToList();
 				} catch (Exception) { return null; }
 			} catch (Exception) { return null; }
 		}
