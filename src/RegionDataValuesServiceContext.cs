@@ -9,7 +9,7 @@ namespace FENNELIN.RegionDataValues {
 	public class RegionDataValuesServiceContext : TableServiceContext, IAzureSettings {
 		public RegionDataValuesServiceContext(string baseAddress, Microsoft.WindowsAzure.StorageCredentials credentials)
 			: base(baseAddress, credentials) {}
-			public string AzureTableDataConnectionString {
+		public string AzureTableDataConnectionString {
 			get { return AzureTableInitialization.AzureTableDataConnectionString; }
 			set { AzureTableInitialization.AzureTableDataConnectionString = value; }
 		}
